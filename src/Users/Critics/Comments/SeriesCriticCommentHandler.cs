@@ -119,9 +119,7 @@ namespace Common.Core.Users.Critics.Comments
                 return;
             }
             
-            // The comment is removed through the whole series, not just through the critic it was
-            // found on.
-            Container.Resolve<IElementCommentBuilder>().RemoveComment(series, id);
+            Container.Resolve<IElementCommentBuilder>().RemoveComment(seriesCritic, id);
             Container.Resolve<ISeriesUpdater>(EntityUpdaterType.Normal.ToString()).Update(series);
             
             var commentator = Container.Resolve<IUserProvider>().GetUserByIdentifier(localComment.Commentator);

@@ -1,0 +1,8 @@
+namespace Common.Core.Persons.Builders
+{
+    public enum AwardsSummaryType
+    {
+        Won,
+        Nominated
+    }
+}

@@ -1,0 +1,7 @@
+namespace Common.Core.Persons.Models
+{
+    public enum PersonSummaryType
+    {
+        Awards
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using Common.SharedObject;
+
+namespace Common.Core.Users.Critics.Comments
+{
+    /// <summary>
+    /// Comments, replies and likes on the review of a season.
+    /// </summary>
+    public interface ISeasonCriticCommentHandler
+    {
+        LocalComment AddComment(string ownerCritic, string filmId, string seasonId, Guid criticId, string commentatorId, string comment);
+
+        void Remove(Guid id, string filmId, string seasonId, Guid criticId);
+
+        LocalComment AddCommentToComment(string filmId, string seasonId, Guid criticId, Guid commentParentId, string commentator, string comment);
+
+        void RemoveCommentFromComment(Guid commentId, Guid commentParentId, string entityId, string seasonId, Guid criticId);
+
+        void LikeComment(string liker, string filmId, string seasonId, Guid criticId, Guid commentId, bool tolike);
+    }
+}
