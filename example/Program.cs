@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Text;
-using System.Threading;
 using Common.Containers;
 using Common.Core.Persons.Builders;
 using Common.Core.Persons.Models;
@@ -46,25 +45,24 @@ namespace Common.Core.Example
             Func<object> series = () => Container.Resolve<ISeriesProvider>().GetSeriesId(seriesId);
             Func<object> user = () => Container.Resolve<IUserProvider>().GetUserByIdentifier(commenter);
 
-            // Each add saves in the background: wait for it before the next call reads the documents.
             var movieHandler = new MovieCriticCommentHandler();
-            var movieComment = Stored(movieHandler.AddComment(owner, movieId, movieCritic, commenter, "A fair movie review"), movie);
-            var movieReply = Stored(movieHandler.AddCommentToComment(movieId, movieCritic, movieComment.Id, commenter, "Seen it twice"), user);
+            var movieComment = movieHandler.AddComment(owner, movieId, movieCritic, commenter, "A fair movie review");
+            var movieReply = movieHandler.AddCommentToComment(movieId, movieCritic, movieComment.Id, commenter, "Seen it twice");
             movieHandler.LikeComment(owner, movieId, movieCritic, movieComment.Id, true);
 
             var seriesHandler = new SeriesCriticCommentHandler();
-            var seriesComment = Stored(seriesHandler.AddComment(owner, seriesId, seriesCritic, commenter, "A fair series review"), series);
-            var seriesReply = Stored(seriesHandler.AddCommentToComment(seriesId, seriesCritic, seriesComment.Id, commenter, "The ending, though"), user);
+            var seriesComment = seriesHandler.AddComment(owner, seriesId, seriesCritic, commenter, "A fair series review");
+            var seriesReply = seriesHandler.AddCommentToComment(seriesId, seriesCritic, seriesComment.Id, commenter, "The ending, though");
             seriesHandler.LikeComment(owner, seriesId, seriesCritic, seriesComment.Id, true);
 
             var seasonHandler = new SeasonCriticCommentHandler();
-            var seasonComment = Stored(seasonHandler.AddComment(owner, seriesId, seasonId, seasonCritic, commenter, "A fair season review"), series);
-            var seasonReply = Stored(seasonHandler.AddCommentToComment(seriesId, seasonId, seasonCritic, seasonComment.Id, commenter, "Slow start"), user);
+            var seasonComment = seasonHandler.AddComment(owner, seriesId, seasonId, seasonCritic, commenter, "A fair season review");
+            var seasonReply = seasonHandler.AddCommentToComment(seriesId, seasonId, seasonCritic, seasonComment.Id, commenter, "Slow start");
             seasonHandler.LikeComment(owner, seriesId, seasonId, seasonCritic, seasonComment.Id, true);
 
             var episodeHandler = new EpisodeCriticCommentHandler();
-            var episodeComment = Stored(episodeHandler.AddComment(owner, seriesId, seasonId, episodeId, episodeCritic, commenter, "A fair episode review"), series);
-            var episodeReply = Stored(episodeHandler.AddCommentToComment(seriesId, seasonId, episodeId, episodeCritic, episodeComment.Id, commenter, "Best cliffhanger"), user);
+            var episodeComment = episodeHandler.AddComment(owner, seriesId, seasonId, episodeId, episodeCritic, commenter, "A fair episode review");
+            var episodeReply = episodeHandler.AddCommentToComment(seriesId, seasonId, episodeId, episodeCritic, episodeComment.Id, commenter, "Best cliffhanger");
             episodeHandler.LikeComment(owner, seriesId, seasonId, episodeId, episodeCritic, episodeComment.Id, true);
 
             Print("After commenting, replying and liking", movie, series, user);
@@ -91,16 +89,6 @@ namespace Common.Core.Example
         private static string NewId()
         {
             return ObjectId.GenerateNewId().ToString();
-        }
-
-        private static LocalComment Stored(LocalComment comment, Func<object> document)
-        {
-            while (!Json(document).Contains(comment.Id.ToString()))
-            {
-                Thread.Sleep(20);
-            }
-
-            return comment;
         }
 
         private static string Json(Func<object> document, JsonWriterSettings settings = null)

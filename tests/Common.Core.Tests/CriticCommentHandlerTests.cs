@@ -77,6 +77,24 @@ namespace Common.Core.Tests
         }
 
         [Fact]
+        public void CommentOnUnknownReviewOrReplyToUnknownCommentThrowsAndSavesNothing()
+        {
+            var unknown = Guid.NewGuid();
+            Assert.Throws<Exception>(() => new MovieCriticCommentHandler().AddComment(data.Owner, data.MovieId, unknown, data.Commenter, "comment"));
+            Assert.Throws<Exception>(() => new SeriesCriticCommentHandler().AddComment(data.Owner, data.SeriesId, unknown, data.Commenter, "comment"));
+            Assert.Throws<Exception>(() => new SeasonCriticCommentHandler().AddComment(data.Owner, data.SeriesId, data.SeasonId, unknown, data.Commenter, "comment"));
+            Assert.Throws<Exception>(() => new EpisodeCriticCommentHandler().AddComment(data.Owner, data.SeriesId, data.SeasonId, data.EpisodeId, unknown, data.Commenter, "comment"));
+
+            Assert.Throws<CommentMovieCriticNotExistException>(() => new MovieCriticCommentHandler().AddCommentToComment(data.MovieId, data.MovieCritic, unknown, data.Commenter, "reply"));
+            Assert.Throws<CommentSeriesCriticNotExistException>(() => new SeriesCriticCommentHandler().AddCommentToComment(data.SeriesId, data.SeriesCritic, unknown, data.Commenter, "reply"));
+            Assert.Throws<CommentSeriesCriticNotExistException>(() => new SeasonCriticCommentHandler().AddCommentToComment(data.SeriesId, data.SeasonId, data.SeasonCritic, unknown, data.Commenter, "reply"));
+            Assert.Throws<CommentSeriesCriticNotExistException>(() => new EpisodeCriticCommentHandler().AddCommentToComment(data.SeriesId, data.SeasonId, data.EpisodeId, data.EpisodeCritic, unknown, data.Commenter, "reply"));
+
+            Assert.Empty(data.User(data.Commenter).Movies.Elements);
+            Assert.Empty(data.User(data.Commenter).Series.Elements);
+        }
+
+        [Fact]
         public void UnknownFilmThrows()
         {
             Assert.Throws<SeriesNotExistException>(() => new EpisodeCriticCommentHandler().LikeComment(data.Owner, data.MovieId, data.SeasonId, data.EpisodeId, data.EpisodeCritic, Guid.NewGuid(), true));
@@ -87,7 +105,6 @@ namespace Common.Core.Tests
         {
             var handler = new SeasonCriticCommentHandler();
             var comment = handler.AddComment(data.Owner, data.SeriesId, data.SeasonId, data.SeasonCritic, data.Commenter, "comment");
-            Stored.Eventually(() => data.Activity(comment.Id) != null);
 
             handler.Remove(Guid.NewGuid(), data.SeriesId, data.SeasonId, data.SeasonCritic);
 
@@ -116,15 +133,14 @@ namespace Common.Core.Tests
             Func<string, Critic> userCritic)
         {
             var comment = addComment();
-            Stored.Eventually(() => data.Activity(comment.Id) != null);
             Assert.Equal((comment.Id, "comment", data.Commenter), (filmCritic().Comments.Single().Id, filmCritic().Comments.Single().Text, filmCritic().Comments.Single().Commentator));
             Assert.Equal(comment.Id, userCritic(data.Commenter).Comments.Single().Id);
             Assert.Equal((data.Commenter, data.Owner), (data.Activity(comment.Id)["UserId"].AsString, data.Activity(comment.Id)["OwnerCritic"].AsString));
 
             var reply = addReply(comment.Id);
-            Stored.Eventually(() => userCritic(data.Commenter).Comments.Any(a => a.Id == reply.Id));
+            Assert.Contains(userCritic(data.Commenter).Comments, a => a.Id == reply.Id);
             var nested = addReply(reply.Id);
-            Stored.Eventually(() => userCritic(data.Commenter).Comments.Any(a => a.Id == nested.Id));
+            Assert.Contains(userCritic(data.Commenter).Comments, a => a.Id == nested.Id);
             Assert.Equal(nested.Id, filmCritic().Comments.Single().Comments.Single(a => a.Id == reply.Id).Comments.Single().Id);
 
             like(nested.Id, true);

@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using Common.Containers;
 using Common.Providers._Series;
 using Common.Providers.Movies;
@@ -15,7 +14,6 @@ using MongoDB.Bson;
 using MongoDB.Driver;
 using Stubs.MongoServer;
 using Unity;
-using Xunit;
 
 namespace Common.Core.Tests
 {
@@ -73,19 +71,6 @@ namespace Common.Core.Tests
             return Container.Resolve<IMongoDatabase>().GetCollection<BsonDocument>("activities")
                             .Find(new BsonDocument("_id", new BsonBinaryData(commentId, GuidRepresentation.Standard)))
                             .FirstOrDefault();
-        }
-
-        /// <summary>
-        /// Waits, ten seconds at most, for the background work of an add method to be stored.
-        /// </summary>
-        public static void Eventually(Func<bool> stored)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(10);
-            while (!stored())
-            {
-                Assert.True(DateTime.UtcNow < deadline, "the background work was not stored in time");
-                Thread.Sleep(20);
-            }
         }
     }
 }

@@ -70,19 +70,19 @@ namespace Common.Core.Users.Critics.Comments
                 async () =>
                 {
                     await Task.Yield();
-                    this.Container.Resolve<IElementCommentBuilder>().AddComment(likerCritic, localComment);
-                    this.Container.Resolve<IUserUpdater>().UpdateUser(commentator);
-
                     var criticForMovie = episode.Critics?.FirstOrDefault(a => a.Id == criticId);
                     if (criticForMovie == null)
                     {
                         throw new Exception(string.Format("critic {0} for movie {1} does longer exist", criticId, series.Id));
                     }
 
+                    this.Container.Resolve<IElementCommentBuilder>().AddComment(likerCritic, localComment);
+                    this.Container.Resolve<IUserUpdater>().UpdateUser(commentator);
+
                     this.Container.Resolve<IElementCommentBuilder>().AddComment(criticForMovie, localComment);
                     this.Container.Resolve<ISeriesUpdater>(EntityUpdaterType.Normal.ToString()).Update(series);
                     this.Container.Resolve<ICommentOnCritricEpisodeActivityUpdater>(GetUserParameter(commentator)).Add(filmId, ownerCritic, criticId, localComment.Id, localComment.Commentator, seasonId, episodeId);
-                });
+                }).GetAwaiter().GetResult();
 
             return localComment;
         }
@@ -205,7 +205,7 @@ namespace Common.Core.Users.Critics.Comments
                     this.Container.Resolve<IElementCommentBuilder>().AddComment(elementBaseLiked, localComment);
 
                     this.Container.Resolve<IUserUpdater>().UpdateUser(userCommentator);
-                });
+                }).GetAwaiter().GetResult();
 
             return localComment;
         }

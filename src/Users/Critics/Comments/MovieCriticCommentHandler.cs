@@ -64,16 +64,16 @@ namespace Common.Core.Users.Critics.Comments
                 // await to dont create race condition, hande at: CriticCommentHandler for movieLiked classes
                 await Task.Yield();
 
-                Container.Resolve<IElementCommentBuilder>().AddComment(localCritic, localComment);
-                Container.Resolve<IUserUpdater>().UpdateUser(commentator);
-
-
                 var critic = movie.Critics?.FirstOrDefault(a => (a.Id == criticId));
 
                 if (critic == null)
                 {
                     throw new Exception($"critic {criticId} for movie {movie.Id} does longer exist");
                 }
+
+                Container.Resolve<IElementCommentBuilder>().AddComment(localCritic, localComment);
+                Container.Resolve<IUserUpdater>().UpdateUser(commentator);
+
 
                 Container.Resolve<IElementCommentBuilder>().AddComment(critic, localComment);
                 Container.Resolve<IMovieUpdater>(EntityUpdaterType.Normal.ToString()).Update(movie);
@@ -89,7 +89,7 @@ namespace Common.Core.Users.Critics.Comments
                             commentId: localComment.Id,
                             commentator: localComment.Commentator,
                             type: CommentOnCriticFilmType.Movie);
-            });
+            }).GetAwaiter().GetResult();
 
             return localComment;
         }
@@ -203,7 +203,7 @@ namespace Common.Core.Users.Critics.Comments
                 Container.Resolve<IElementCommentBuilder>().AddComment(userMovieCritic, localComment);
 
                 Container.Resolve<IUserUpdater>().UpdateUser(userCommentator);
-            });
+            }).GetAwaiter().GetResult();
 
             return localComment;
         }
@@ -270,7 +270,7 @@ namespace Common.Core.Users.Critics.Comments
 
             if (movie == null)
             {
-                throw new SeriesNotExistException(filmId);
+                throw new MovieNotExistException(filmId);
             }
 
             var cinemaCommentCritic = movie.Critics?.FirstOrDefault(a => (a.Id == criticId));

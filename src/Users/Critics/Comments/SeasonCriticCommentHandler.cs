@@ -46,26 +46,26 @@ namespace Common.Core.Users.Critics.Comments
 			var likerSeason = Container.Resolve<ISeasonAdderProvider>().GetSeason(likerSeries, season);
 			var likerCritic = Container.Resolve<ICriticAdderProvider>().GetCritic(likerSeason, criticId);
 			var localComment = Container.Resolve<ICommentFactory>().CreateComment(commentatorId, comment);
-			// The work runs on a pool thread after the comment is returned, so the caller gets the
-			// comment id before anything is saved, and an exception thrown inside, including the
-			// missing-critic check, is never seen by the caller.
+			// The work runs on a pool thread and is waited for, so the caller gets the comment once
+			// it is saved, and an exception thrown inside, including the missing-critic check,
+			// reaches the caller.
 			Task.Run(async () =>
 			{
 				// Yielding first forces the rest of the body to run as a continuation instead of
 				// inline.
 				await Task.Yield();
-				Container.Resolve<IElementCommentBuilder>().AddComment(likerCritic, localComment);
-				Container.Resolve<IUserUpdater>().UpdateUser(commentator);
-				// The critic is looked up only inside the background work, so a missing critic is
-				// found after the commentator's copy has already been written and saved.
+				// The critic is looked up before the commentator's copy is written, so a missing
+				// critic leaves both copies unsaved.
 				var seasonCritic = season.Critics?.FirstOrDefault(a => a.Id == criticId);
 				if (seasonCritic == null) throw new Exception($"critic {criticId} for movie {series.Id} does longer exist");
+				Container.Resolve<IElementCommentBuilder>().AddComment(likerCritic, localComment);
+				Container.Resolve<IUserUpdater>().UpdateUser(commentator);
 				Container.Resolve<IElementCommentBuilder>().AddComment(seasonCritic, localComment);
 				Container.Resolve<ISeriesUpdater>(EntityUpdaterType.Normal.ToString()).Update(series);
 				// The activity entry is keyed by the new comment id, which is the id Remove later
 				// passes to delete it.
 				Container.Resolve<ICommentOnCritricSeasonActivityUpdater>(GetUserParameter(commentator)).Add(filmId, ownerCritic, criticId, localComment.Id, localComment.Commentator, seasonId);
-			});
+			}).GetAwaiter().GetResult();
 			return localComment;
 		}
 
@@ -131,7 +131,7 @@ namespace Common.Core.Users.Critics.Comments
 				// under its parent comment, so that record stays flat.
 				Container.Resolve<IElementCommentBuilder>().AddComment(commentatorItem, localComment);
 				Container.Resolve<IUserUpdater>().UpdateUser(userCommentator);
-			});
+			}).GetAwaiter().GetResult();
 			return localComment;
 		}
 
@@ -194,8 +194,8 @@ namespace Common.Core.Users.Critics.Comments
 			// so a first like still has an entry to record on.
 			var commentLikerSeason = Container.Resolve<IItemLikedCommentAdderProvider>().GetComment(likerSeasonCritic, commentSeason);
 			noteLikerBuilder.BuildLike(commentLikerSeason, liker, tolike);
-			// Everything here runs on the calling thread; unlike the add methods, failures reach
-			// the caller, though the series is already saved when the user update runs.
+			// Everything here runs on the calling thread; failures reach the caller, though the series
+			// is already saved when the user update runs.
 			Container.Resolve<IUserUpdater>().UpdateUser(userLiker);
 		}
 	}

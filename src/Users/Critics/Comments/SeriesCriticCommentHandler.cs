@@ -63,27 +63,25 @@ namespace Common.Core.Users.Critics.Comments
             var localCritic = Container.Resolve<ICriticAdderProvider>().GetCritic(seriesLiked, criticId);
             
             var localComment = Container.Resolve<ICommentFactory>().CreateComment(commentatorId, comment);
-            // Everything after here runs in the background and the new comment is returned at
-            // once, so an exception thrown inside, such as a missing critic, never reaches the
-            // caller.
+            // Everything after here runs on a pool thread and is waited for, so the new comment is
+            // returned once it is saved, and an exception thrown inside, such as a missing critic,
+            // reaches the caller.
             Task.Run(async () =>
             {
                 // Yield makes the rest run as a continuation rather than inline at the start of
                 // the task.
                 await Task.Yield();
                 
-                // The profile is written first, so if the series critic has gone the commenter's
-                // profile already holds the comment while the series does not.
-                Container.Resolve<IElementCommentBuilder>().AddComment(localCritic, localComment);
-                Container.Resolve<IUserUpdater>().UpdateUser(commentator);
-                
-                // The critic is looked up on the series only inside the task, after the profile
-                // has been saved.
+                // The critic is looked up on the series before the profile is saved, so a missing
+                // critic leaves both unchanged.
                 var seriesCritic = series.Critics?.FirstOrDefault(a => a.Id == criticId);
                 if (seriesCritic == null)
                 {
                     throw new Exception($"critic {criticId} for series {series.Id} does longer exist");
                 }
+
+                Container.Resolve<IElementCommentBuilder>().AddComment(localCritic, localComment);
+                Container.Resolve<IUserUpdater>().UpdateUser(commentator);
 
                 Container.Resolve<IElementCommentBuilder>().AddComment(seriesCritic, localComment);
                 Container.Resolve<ISeriesUpdater>(EntityUpdaterType.Normal.ToString()).Update(series);
@@ -91,7 +89,7 @@ namespace Common.Core.Users.Critics.Comments
                 UnityContainerCommon.GetContainer()
                                     .Resolve<ICommentOnCriticFilmActivityUpdater>(GetUserParameter(commentator))
                                     .Add(criticId, filmId, ownerCritic, localComment.Id, localComment.Commentator,CommentOnCriticFilmType.Series);
-            });
+            }).GetAwaiter().GetResult();
 
             return localComment;
         }
@@ -176,8 +174,8 @@ namespace Common.Core.Users.Critics.Comments
             }
             
             LocalComment localComment = Container.Resolve<ICommentFactory>().CreateComment(commentator, comment);
-            // Runs in the background, so a parent comment that has vanished throws inside the task
-            // and the caller still gets the reply back.
+            // Runs on a pool thread and is waited for, so a parent comment that has vanished throws
+            // to the caller.
             Task.Run(async () =>
             {
                 await Task.Yield();
@@ -203,7 +201,7 @@ namespace Common.Core.Users.Critics.Comments
                 // the parent comment.
                 Container.Resolve<IElementCommentBuilder>().AddComment(seriesCriticLiked, localComment);
                 Container.Resolve<IUserUpdater>().UpdateUser(userCommentator);
-            });
+            }).GetAwaiter().GetResult();
             
             return localComment;
         }
