@@ -181,7 +181,6 @@ namespace Common.Core.Users.Critics.Comments
 
                 var elementCommentBuilder = Container.Resolve<IElementCommentBuilder>();
 
-                // 1.
                 var commentParent = Container.Resolve<ICommentRecursiveFinder>().Find(movieCritic, commentParentId);
 
                 if (commentParent == null)
@@ -297,7 +296,6 @@ namespace Common.Core.Users.Critics.Comments
 
             var elementLikeBuilder = Container.Resolve<IElementLikeBuilder>();
 
-            //1.
             elementLikeBuilder.BuildLike(commentFound, liker, tolike);
             Container.Resolve<IMovieUpdater>(EntityUpdaterType.Normal.ToString()).Update(movie);
 
