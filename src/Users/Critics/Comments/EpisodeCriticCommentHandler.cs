@@ -70,8 +70,8 @@ namespace Common.Core.Users.Critics.Comments
                 async () =>
                 {
                     await Task.Yield();
-                    var criticForMovie = episode.Critics?.FirstOrDefault(a => a.Id == criticId);
-                    if (criticForMovie == null)
+                    var episodeCritic = episode.Critics?.FirstOrDefault(a => a.Id == criticId);
+                    if (episodeCritic == null)
                     {
                         throw new Exception(string.Format("critic {0} for movie {1} does longer exist", criticId, series.Id));
                     }
@@ -79,7 +79,7 @@ namespace Common.Core.Users.Critics.Comments
                     this.Container.Resolve<IElementCommentBuilder>().AddComment(likerCritic, localComment);
                     this.Container.Resolve<IUserUpdater>().UpdateUser(commentator);
 
-                    this.Container.Resolve<IElementCommentBuilder>().AddComment(criticForMovie, localComment);
+                    this.Container.Resolve<IElementCommentBuilder>().AddComment(episodeCritic, localComment);
                     this.Container.Resolve<ISeriesUpdater>(EntityUpdaterType.Normal.ToString()).Update(series);
                     this.Container.Resolve<ICommentOnCritricEpisodeActivityUpdater>(GetUserParameter(commentator)).Add(filmId, ownerCritic, criticId, localComment.Id, localComment.Commentator, seasonId, episodeId);
                 }).GetAwaiter().GetResult();
@@ -108,30 +108,30 @@ namespace Common.Core.Users.Critics.Comments
                 throw new Exception(string.Format("episode {0} for season {1} for {2} movie's does longer exist", episodeid, seasonId, filmId));
             }
 
-            var criticForMovie = episode.Critics?.FirstOrDefault(a => a.Id == criticId);
-            if (criticForMovie == null)
+            var episodeCritic = episode.Critics?.FirstOrDefault(a => a.Id == criticId);
+            if (episodeCritic == null)
             {
                 throw new Exception(string.Format("critic {0} for movie {1} does longer exist", criticId, series.Id));
             }
 
-            var comment = criticForMovie.Comments?.FirstOrDefault(a => a.Id == id);
+            var comment = episodeCritic.Comments?.FirstOrDefault(a => a.Id == id);
             if (comment == null)
             {
                 return;
             }
 
-            this.Container.Resolve<IElementCommentBuilder>().RemoveComment(criticForMovie, id);
+            this.Container.Resolve<IElementCommentBuilder>().RemoveComment(episodeCritic, id);
             this.Container.Resolve<ISeriesUpdater>(EntityUpdaterType.Normal.ToString()).Update(series);
 
             var userCommentator = this.Container.Resolve<IUserProvider>().GetUserByIdentifier(comment.Commentator);
 
-            var season1 = userCommentator?.Series.Elements.FirstOrDefault(a => a.Series.Id == series.Id)?.SeasonLikeds?.FirstOrDefault(a => a.Season?.Id == seasonId);
-            var episodeLiked = season1?.EpisodeLikeds?.FirstOrDefault(a => a.Episode?.Id == episodeid);
+            var seasonLiked = userCommentator?.Series.Elements.FirstOrDefault(a => a.Series.Id == series.Id)?.SeasonLikeds?.FirstOrDefault(a => a.Season?.Id == seasonId);
+            var episodeLiked = seasonLiked?.EpisodeLikeds?.FirstOrDefault(a => a.Episode?.Id == episodeid);
 
-            var episodeLikedCritics = episodeLiked?.Critics?.FirstOrDefault(a => a.Id == criticId);
-            if (episodeLikedCritics != null)
+            var episodeLikedCritic = episodeLiked?.Critics?.FirstOrDefault(a => a.Id == criticId);
+            if (episodeLikedCritic != null)
             {
-                this.Container.Resolve<IElementCommentBuilder>().RemoveComment(episodeLikedCritics, id);
+                this.Container.Resolve<IElementCommentBuilder>().RemoveComment(episodeLikedCritic, id);
                 this.Container.Resolve<IUserUpdater>().UpdateUser(userCommentator);
             }
 
@@ -170,8 +170,8 @@ namespace Common.Core.Users.Critics.Comments
                 throw new EpisodeNotExistException(filmId, seasonId, episodeId);
             }
 
-            var seasonCritic = episode.Critics?.FirstOrDefault(a => a.Id == criticId);
-            if (seasonCritic == null)
+            var episodeCritic = episode.Critics?.FirstOrDefault(a => a.Id == criticId);
+            if (episodeCritic == null)
             {
                 throw new SeriesCriticNotExistException(criticId.ToString(), filmId);
             }
@@ -189,13 +189,13 @@ namespace Common.Core.Users.Critics.Comments
                 {
                     await Task.Yield();
                     var elementCommentBuilder = this.Container.Resolve<IElementCommentBuilder>();
-                    var comment1 = this.Container.Resolve<ICommentRecursiveFinder>().Find(seasonCritic, commentParentId);
-                    if (comment1 == null)
+                    var commentParent = this.Container.Resolve<ICommentRecursiveFinder>().Find(episodeCritic, commentParentId);
+                    if (commentParent == null)
                     {
                         throw new CommentSeriesCriticNotExistException(criticId.ToString(), filmId, commentParentId.ToString());
                     }
 
-                    elementCommentBuilder.AddComment(comment1, localComment);
+                    elementCommentBuilder.AddComment(commentParent, localComment);
                     this.Container.Resolve<ISeriesUpdater>(EntityUpdaterType.Normal.ToString()).Update(series);
 
                     var seriesLiked = this.Container.Resolve<ISeriesLikedAdderProvider>(GetUserParameter(userCommentator)).GetSeries(series);
@@ -322,8 +322,8 @@ namespace Common.Core.Users.Critics.Comments
             var episodeLiked = this.Container.Resolve<IEpisodeAdderProvider>().GetEpisode(seasonLiked, episode);
             var elementBaseLiked = this.Container.Resolve<ICriticAdderProvider>().GetCritic(episodeLiked, criticId);
 
-            var seasonCriticComment = this.Container.Resolve<IItemLikedCommentAdderProvider>().GetComment(elementBaseLiked, commentFind);
-            elementLikeBuilder.BuildLike(seasonCriticComment, liker, tolike);
+            var commentLiked = this.Container.Resolve<IItemLikedCommentAdderProvider>().GetComment(elementBaseLiked, commentFind);
+            elementLikeBuilder.BuildLike(commentLiked, liker, tolike);
             this.Container.Resolve<IUserUpdater>().UpdateUser(user);
         }
     }
