@@ -124,8 +124,8 @@ namespace Common.Core.Users.Critics.Comments
 				// The adder providers return the user's existing entries or create them, so a
 				// first reply on this series also builds the user's series, season and critic
 				// entries.
-				var commentatorUser = Container.Resolve<ISeriesLikedAdderProvider>(GetUserParameter(userCommentator)).GetSeries(series);
-				var commentatorSeason = Container.Resolve<ISeasonAdderProvider>().GetSeason(commentatorUser, season);
+				var commentatorSeries = Container.Resolve<ISeriesLikedAdderProvider>(GetUserParameter(userCommentator)).GetSeries(series);
+				var commentatorSeason = Container.Resolve<ISeasonAdderProvider>().GetSeason(commentatorSeries, season);
 				var commentatorItem = Container.Resolve<ICriticAdderProvider>().GetCritic(commentatorSeason, criticId);
 				// In the user's record the reply is attached directly to the critic entry, not
 				// under its parent comment, so that record stays flat.
@@ -159,8 +159,8 @@ namespace Common.Core.Users.Critics.Comments
 			if (userCommentator == null) throw new Exception($"user with {removeComment.Commentator} does longer exist");
 			// The adder providers can create empty entries in the commentator's record just to
 			// remove the reply from them.
-			var commentatorUser = Container.Resolve<ISeriesLikedAdderProvider>(GetUserParameter(userCommentator)).GetSeries(series);
-			var commentatorSeason = Container.Resolve<ISeasonAdderProvider>().GetSeason(commentatorUser, season);
+			var commentatorSeries = Container.Resolve<ISeriesLikedAdderProvider>(GetUserParameter(userCommentator)).GetSeries(series);
+			var commentatorSeason = Container.Resolve<ISeasonAdderProvider>().GetSeason(commentatorSeries, season);
 			var commentatorItem = Container.Resolve<ICriticAdderProvider>().GetCritic(commentatorSeason, criticId);
 			noteBuilder.RemoveComment(commentatorItem, commentId);
 			Container.Resolve<IUserUpdater>().UpdateUser(userCommentator);
@@ -187,8 +187,8 @@ namespace Common.Core.Users.Critics.Comments
 			var noteLikerBuilder = Container.Resolve<IElementLikeBuilder>();
 			noteLikerBuilder.BuildLike(commentSeason, liker, tolike);
 			Container.Resolve<ISeriesUpdater>(EntityUpdaterType.Normal.ToString()).Update(series);
-			var likerUser = Container.Resolve<ISeriesLikedAdderProvider>(GetUserParameter(userLiker)).GetSeries(series);
-			var likerSeason = Container.Resolve<ISeasonAdderProvider>().GetSeason(likerUser, season);
+			var likerSeries = Container.Resolve<ISeriesLikedAdderProvider>(GetUserParameter(userLiker)).GetSeries(series);
+			var likerSeason = Container.Resolve<ISeasonAdderProvider>().GetSeason(likerSeries, season);
 			var likerSeasonCritic = Container.Resolve<ICriticAdderProvider>().GetCritic(likerSeason, criticId);
 			// Returns the liker's copy of this comment, creating it when the liker has none yet,
 			// so a first like still has an entry to record on.
