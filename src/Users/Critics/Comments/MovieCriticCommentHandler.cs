@@ -280,8 +280,8 @@ namespace Common.Core.Users.Critics.Comments
             }
 
 
-            var commentator = Container.Resolve<IUserProvider>().GetUserByIdentifier(liker);
-            if (commentator == null)
+            var userLiker = Container.Resolve<IUserProvider>().GetUserByIdentifier(liker);
+            if (userLiker == null)
             {
                 throw new UserNotExistException(liker);
             }
@@ -301,12 +301,12 @@ namespace Common.Core.Users.Critics.Comments
 
 
             // go to user
-            var userCinemaLiked = Container.Resolve<IMovieLikedAdderProvider>(CriticCommentHandler.GetUserParameter(commentator)).GetMovie(movie);
+            var userCinemaLiked = Container.Resolve<IMovieLikedAdderProvider>(CriticCommentHandler.GetUserParameter(userLiker)).GetMovie(movie);
             var userCritic = Container.Resolve<ICriticAdderProvider>().GetCritic(userCinemaLiked, criticId);
 
             var likeAbleComment = Container.Resolve<IItemLikedCommentAdderProvider>().GetComment(userCritic, commentFound);
             elementLikeBuilder.BuildLike(likeAbleComment, liker, tolike);
-            Container.Resolve<IUserUpdater>().UpdateUser(commentator);
+            Container.Resolve<IUserUpdater>().UpdateUser(userLiker);
         }
     }
 }
